@@ -14,6 +14,11 @@ namespace LicenseToolHosting
     {
         internal static object sharedState;
 
+        private static void Main()
+        {
+            RunHosts();
+        }
+
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static void RunHosts()
         {

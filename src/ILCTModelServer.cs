@@ -1,0 +1,11 @@
+using System.ServiceModel;
+
+namespace Torlalor.LicenseConfigurationTool.ModelHost
+{
+    [ServiceContract]
+    public interface ILCTModelServer
+    {
+        [OperationContract]
+        string GetToolName();
+    }
+}

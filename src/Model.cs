@@ -1,0 +1,12 @@
+namespace ModelLib
+{
+    public class Model
+    {
+        public Model(string toolName)
+        {
+            ToolName = toolName;
+        }
+
+        public string ToolName { get; }
+    }
+}
