@@ -55,8 +55,7 @@ namespace LicenseToolHosting
             {
                 // The semaphore starts with 500 free slots. Each client holding a slot keeps the
                 // host alive.
-                semaphore = new Semaphore(500, 500, LCTHostConstants.HostSemaphoreName);
-                flag = true;
+                semaphore = new Semaphore(500, 500, LCTHostConstants.HostSemaphoreName, out flag);
             }
             catch (WaitHandleCannotBeOpenedException)
             {
@@ -67,8 +66,11 @@ namespace LicenseToolHosting
                 flag = false;
             }
 
+            // Another host may have created the semaphore since the check above; then this one
+            // closes its handle and returns.
             if (!flag)
             {
+                semaphore?.Close();
                 return;
             }
 
@@ -110,8 +112,10 @@ namespace LicenseToolHosting
                     Thread.Sleep(1000);
                 }
             }
-            catch
+            catch (Exception ex)
             {
+                Console.Error.WriteLine(ex.Message);
+                Environment.ExitCode = 1;
             }
             finally
             {
