@@ -74,26 +74,26 @@ namespace LicenseToolHosting
                 return;
             }
 
-            Dictionary<string, ServiceHost> dictionary = new Dictionary<string, ServiceHost>();
+            Dictionary<string, ServiceHost> hosts = new Dictionary<string, ServiceHost>();
             string[] supportedToolNames = LCTHostConstants.SupportedToolNames;
             for (int i = 0; i < supportedToolNames.Length; i++)
             {
-                string text = supportedToolNames[i];
-                string text2 = LCTHostConstants.HostUri + text;
+                string toolName = supportedToolNames[i];
+                string address = LCTHostConstants.HostUri + toolName;
                 // Each supported tool gets its own model instance and its own endpoint: HostUri
                 // followed by the tool name.
-                LCTModelServer lctmodelServer = new LCTModelServer(ModelFactory.GetModelInstance(text));
+                LCTModelServer modelServer = new LCTModelServer(ModelFactory.GetModelInstance(toolName));
                 Uri[] baseAddresses = new Uri[]
                 {
-                    new Uri(text2)
+                    new Uri(address)
                 };
-                ServiceHost serviceHost = new ServiceHost(lctmodelServer, baseAddresses);
-                dictionary.Add(text, serviceHost);
+                ServiceHost serviceHost = new ServiceHost(modelServer, baseAddresses);
+                hosts.Add(toolName, serviceHost);
             }
 
             try
             {
-                foreach (ServiceHost serviceHost in dictionary.Values)
+                foreach (ServiceHost serviceHost in hosts.Values)
                 {
                     serviceHost.Open();
                 }
@@ -121,7 +121,7 @@ namespace LicenseToolHosting
             {
                 // Only hosts that reached Opened are closed. Close errors are swallowed so that
                 // every remaining host is still attempted.
-                foreach (ServiceHost serviceHost in dictionary.Values)
+                foreach (ServiceHost serviceHost in hosts.Values)
                 {
                     if (serviceHost.State == CommunicationState.Opened)
                     {
